@@ -1,0 +1,8 @@
+namespace HeartyMail
+{
+	public class CAddress
+	{
+		public string Address;
+		public string Name;
+	}
+}
