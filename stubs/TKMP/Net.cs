@@ -6,7 +6,6 @@ using System.Text;
 using MailKit;
 using MailKit.Net.Pop3;
 using MailKit.Security;
-using MimeKit;
 using TKMP.Writer;
 
 namespace TKMP
