@@ -117,7 +117,7 @@ namespace HeartyMail
 				from = ca.Address;
 				string name = ca.Name;
 				contentType = mr.HeaderCollection["Content-Type"];
-				string dt = mr.HeaderCollection["Date"];
+				string dt = mr.HeaderCollection["Date"] ?? "";
 				int d = dt.IndexOf('(');
 				if (d != -1)
 				{
@@ -152,6 +152,7 @@ namespace HeartyMail
 				if (System.IO.File.Exists(path) || System.IO.File.Exists(sp))
 				{
 					AddMessage(name + "さんからのメール　スキップ");
+					tenpu = Directory.Exists(Option.DataFolder + "\\添付Files\\" + filename);
 					if (Option.DeleteMail || Option.DeletePastDays !=9999)
 					{
 						DeleteCheck(md, dt2, tenpu);
@@ -233,7 +234,7 @@ namespace HeartyMail
 				{
 					address = from.Substring(s+1);
 					address = address.Substring(0,address.Length-1);
-					if(s>0) name = from.Substring(0,s-1);
+					if(s>0) name = from.Substring(0,s);
 				}
 			}
 			else if (from[len - 1] == ')')
@@ -252,7 +253,7 @@ namespace HeartyMail
 				{
 					address = from.Substring(s + 1);
 					address = address.Substring(0, address.Length - 1);
-					if (s > 0) name = from.Substring(0, s - 1);
+					if (s > 0) name = from.Substring(0, s);
 				}
 			}
 			else
@@ -362,6 +363,7 @@ namespace HeartyMail
 				}
 				catch
 				{
+					ErrorMsg = "送信できませんでした";
 				}
 			}
 			smtp.Close();

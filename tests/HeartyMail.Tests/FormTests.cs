@@ -74,8 +74,8 @@ namespace HeartyMail.Tests
 			string tenpu = Path.Combine(data, "添付.bin");
 			System.IO.File.WriteAllBytes(tenpu, bytes);
 			Queue("a.ml", "hearty@localhost", tenpu);
-			Queue("bad.ml", "nowhere");
-			Assert.Equal("メールが来ていました！", Run(""));
+			Queue("bad.ml", "nowhere@");
+			Assert.Equal("送信できませんでしたメールが来ていました！", Run(""));
 			Assert.Equal(new[] { "a.ml" }, Files("SentMail"));
 			Assert.Equal(new[] { "bad.ml" }, Files("SendMail"));
 			string name = Path.GetFileNameWithoutExtension(Files("RecieveMail").Single());
@@ -127,18 +127,21 @@ namespace HeartyMail.Tests
 			if (tenpu != "") System.IO.File.WriteAllText(tenpu = Path.Combine(data, tenpu), "x");
 			Queue("a.ml", "hearty@localhost", tenpu);
 			Run(ini);
+			Run(ini);
 			Assert.Equal(left, Server(false));
 		}
 
-		// A mail without Content-Type is read as Shift_JIS; one older than DeletePastDays is deleted.
+		// A mail without Content-Type is read as Shift_JIS; one older than DeletePastDays is deleted; one without Date is received.
 		[Fact]
 		public void DeletesOldMailAndReadsUntypedTextAsShiftJis()
 		{
 			DateTime old = DateTime.Now.AddDays(-10);
 			Deliver("From: 山田 <yamada@example.com>\r\nTo: hearty@localhost\r\nSubject: old\r\nDate: " + DateUtils.FormatDate(old) + "\r\n\r\n昔の本文\r\n");
+			Deliver("From: sato@example.com\r\nTo: hearty@localhost\r\nSubject: no date\r\n\r\nbody\r\n");
 			Queue("a.ml", "hearty@localhost");
-			Run("DeletePastDays=5\n");
-			Assert.Equal(1, Server(false));
+			Assert.Equal("メールが来ていました！", Run("DeletePastDays=5\n"));
+			Assert.Equal(2, Server(false));
+			Assert.Single(Files("RecieveMail"), f => f.EndsWith("sato.ml"));
 			string[] lines = System.IO.File.ReadAllLines(Path.Combine(data, "RecieveMail", old.ToString("yyyyMMddHHmmss") + "yamada.ml"), Sjis);
 			Assert.Equal("昔の本文", lines[4]);
 		}
